@@ -26,6 +26,10 @@ namespace UnityEngine
 		public static float screenDpi = 320;
 		public static string persistentDataPath = "savedata/files", temporaryCachePath = "savedata/cache";
 		public static bool quit;
+		/// <summary>The touch keyboard opened last, which the start types into.</summary>
+		public static TouchScreenKeyboard keyboard;
+		/// <summary>The objects at the top of the scene.</summary>
+		public static readonly List<GameObject> roots = new List<GameObject>();
 		/// <summary>How many exceptions the scripts have thrown.</summary>
 		public static int errors;
 
@@ -70,7 +74,6 @@ namespace UnityEngine
 		}
 
 		// ---- The engine's work ----
-		internal static readonly List<GameObject> roots = new List<GameObject>();
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<(MonoBehaviour owner, string method, double at)> invokes = new List<(MonoBehaviour, string, double)>();
@@ -81,7 +84,6 @@ namespace UnityEngine
 		internal static double time;
 		internal static bool building;
 		internal static string pendingLevel;
-		internal static TouchScreenKeyboard keyboard;
 
 		static bool Live(MonoBehaviour b) => !b.destroyed && b.enabled && b.gameObject.activeInHierarchy;
 
