@@ -202,7 +202,7 @@ public static class Scenes
 
 		MoveCamera move = Add<MoveCamera>("cameraTarget");
 		move.mainCamera = Add<Camera>("MainCamera");
-		move.mainCamera.tag = "MainCamera";
+		move.mainCamera.gameObject.tag = "MainCamera";
 		move.mainCamera.orthographic = true;
 		move.mainCamera.orthographicSize = 55;
 		move.mainCamera.transform.position = new Vector3(0, 100, 0);

@@ -15,7 +15,7 @@ namespace UnityEngine
 
 		/// <summary>The enabled camera, on an active object, tagged MainCamera.</summary>
 		public static Camera main => Engine.roots.SelectMany(r => All(r.transform))
-			.FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
+			.FirstOrDefault(c => c.enabled && c.gameObject.CompareTag("MainCamera"));
 
 		static IEnumerable<Camera> All(Transform t)
 		{
@@ -48,7 +48,7 @@ namespace UnityEngine
 				if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
 				var (min, max) = c.WorldBounds();
 				if (Hit(origin, d, min, max, out float t) && t <= maxDistance && t < hitInfo.distance)
-					hitInfo = new RaycastHit { distance = t, point = origin + d * t, collider = c };
+					hitInfo = new RaycastHit { distance = t, collider = c };
 			}
 			return hitInfo.collider != null;
 		}
@@ -126,11 +126,9 @@ namespace UnityEngine
 	{
 		/// <summary>The other side: its Rigidbody's object where it has one, else its collider's.</summary>
 		public GameObject gameObject;
-		public Collider collider;
 
 		internal Collision(Collider other)
 		{
-			collider = other;
 			gameObject = other.attachedRigidbody != null ? other.attachedRigidbody.gameObject : other.gameObject;
 		}
 	}

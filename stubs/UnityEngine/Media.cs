@@ -134,7 +134,6 @@ namespace UnityEngine
 		public WWW(string url) : this(url, null) { }
 		public WWW(string url, WWWForm form) { request = Send(url, form); }
 
-		public bool isDone => request.IsCompleted;
 		public string text => System.Text.Encoding.UTF8.GetString(bytes);
 
 		public Texture2D texture

@@ -47,7 +47,6 @@ namespace UnityEngine
 			Engine.roots.Add(this);
 		}
 
-		public GameObject gameObject => this;
 		public bool activeSelf => active;
 		public bool activeInHierarchy =>
 			active && !asset && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -69,7 +68,7 @@ namespace UnityEngine
 				Engine.Register(mb);
 				// A script made on an active object wakes at once; one made while a scene is being
 				// built wakes with the scene.
-				if (gameObject.activeInHierarchy && !Engine.building) Engine.EnableScript(mb);
+				if (activeInHierarchy && !Engine.building) Engine.EnableScript(mb);
 			}
 			return c;
 		}
@@ -127,10 +126,7 @@ namespace UnityEngine
 	{
 		public GameObject gameObject { get; internal set; }
 		public Transform transform => gameObject.transform;
-		public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 		public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
-		public bool CompareTag(string t) => gameObject.CompareTag(t);
-		public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
 
 		/// <summary>A copy for Instantiate: the same field values, on another object.</summary>
 		internal virtual Component CloneTo(GameObject go)
