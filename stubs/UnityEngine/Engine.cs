@@ -43,7 +43,11 @@ namespace UnityEngine
 			PlayerPrefs.values = null;
 		}
 
-		/// <summary>Runs one frame.</summary>
+		/// <summary>
+		/// Runs one frame: Start of the new scripts (as the engine does before their first physics step),
+		/// collider messages, Update, coroutines, Invoke, end-of-frame coroutines, then the Destroys and
+		/// a pending scene load.
+		/// </summary>
 		public static void Step()
 		{
 			frame++;
