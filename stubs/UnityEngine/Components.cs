@@ -14,14 +14,7 @@ namespace UnityEngine
 		public float fieldOfView = 60;
 
 		/// <summary>The enabled camera, on an active object, tagged MainCamera.</summary>
-		public static Camera main => Engine.roots.SelectMany(r => All(r.transform))
-			.FirstOrDefault(c => c.enabled && c.gameObject.CompareTag("MainCamera"));
-
-		static IEnumerable<Camera> All(Transform t)
-		{
-			if (!t.gameObject.activeInHierarchy) return Enumerable.Empty<Camera>();
-			return t.gameObject.components.OfType<Camera>().Concat(t.children.SelectMany(All));
-		}
+		public static Camera main => Engine.Enabled<Camera>().FirstOrDefault(c => c.gameObject.CompareTag("MainCamera"));
 
 		public Ray ScreenPointToRay(Vector3 position)
 		{
@@ -44,7 +37,7 @@ namespace UnityEngine
 		{
 			hitInfo = new RaycastHit { distance = Mathf.Infinity };
 			Vector3 d = direction.normalized;
-			foreach (Collider c in Engine.ActiveColliders()) {
+			foreach (Collider c in Engine.Enabled<Collider>()) {
 				if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
 				var (min, max) = c.WorldBounds();
 				if (Hit(origin, d, min, max, out float t) && t <= maxDistance && t < hitInfo.distance)
@@ -140,20 +133,12 @@ namespace UnityEngine
 
 	public class Mesh : Object
 	{
-		public Vector3[] vertices = new Vector3[0], normals = new Vector3[0];
+		public Vector3[] vertices = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
 		public int[] triangles = new int[0];
 
-		public void RecalculateNormals()
-		{
-			normals = new Vector3[vertices.Length];
-			for (int i = 0; i + 2 < triangles.Length; i += 3) {
-				int a = triangles[i], b = triangles[i + 1], c = triangles[i + 2];
-				Vector3 n = Vector3.Cross(vertices[b] - vertices[a], vertices[c] - vertices[a]);
-				normals[a] += n; normals[b] += n; normals[c] += n;
-			}
-			for (int i = 0; i < normals.Length; i++) normals[i] = normals[i].normalized;
-		}
+		/// <summary>Normals serve only a renderer, so there are none to compute.</summary>
+		public void RecalculateNormals() { }
 	}
 
 	public class MeshFilter : Component
@@ -177,10 +162,10 @@ namespace UnityEngine
 	public class LineRenderer : Behaviour
 	{
 		public Material material;
-		Color startColor, endColor;
 		Vector3[] positions = new Vector3[0];
 
-		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
+		/// <summary>Only a renderer uses the colours, so they are not kept.</summary>
+		public void SetColors(Color start, Color end) { }
 		public void SetVertexCount(int count) => Array.Resize(ref positions, count);
 		public void SetPosition(int index, Vector3 position) => positions[index] = position;
 	}

@@ -290,16 +290,19 @@ namespace UnityEngine
 		// ---- Collider messages ----
 		static Dictionary<(Collider, Collider), bool> contacts = new Dictionary<(Collider, Collider), bool>();
 
-		static IEnumerable<Collider> Colliders(Transform t)
+		/// <summary>The enabled components of a type on active objects, in the order of the hierarchy.</summary>
+		internal static List<T> Enabled<T>() where T : Behaviour
 		{
-			if (!t.gameObject.activeInHierarchy) yield break;
-			foreach (Component c in t.gameObject.components)
-				if (c is Collider col && col.enabled) yield return col;
-			foreach (Transform child in t.children)
-				foreach (Collider col in Colliders(child)) yield return col;
+			var found = new List<T>();
+			void Walk(Transform t)
+			{
+				if (!t.gameObject.activeInHierarchy) return;
+				found.AddRange(t.gameObject.components.OfType<T>().Where(c => c.enabled));
+				foreach (Transform child in t.children) Walk(child);
+			}
+			foreach (GameObject root in roots.ToArray()) Walk(root.transform);
+			return found;
 		}
-
-		internal static List<Collider> ActiveColliders() => roots.SelectMany(r => Colliders(r.transform)).ToList();
 
 		/// <summary>
 		/// Overlapping colliders with a Rigidbody on either side send OnTriggerEnter/Stay/Exit where one
@@ -307,7 +310,7 @@ namespace UnityEngine
 		/// </summary>
 		static void PhysicsStep()
 		{
-			List<Collider> cols = ActiveColliders();
+			List<Collider> cols = Enabled<Collider>();
 			var bounds = cols.Select(c => c.WorldBounds()).ToArray();
 			var now = new Dictionary<(Collider, Collider), bool>();
 			for (int i = 0; i < cols.Count; i++) {
