@@ -238,7 +238,11 @@ public static class Scenes
 			string b = name + "/b" + name.Substring(8);
 			Add<Building>(b);
 			Add<Rigidbody>(b);
-			if (b.EndsWith("b4")) Add<MeshCollider>(b);
+			if (b.EndsWith("b4")) {
+				// A placeholder mesh: a box the size of the other buildings' colliders.
+				Add<MeshFilter>(b).mesh.vertices = Enumerable.Range(0, 8).Select(i => new Vector3((i & 1) * 4 - 2, (i & 2) * 2 - 2, i & 4)).ToArray();
+				Add<MeshCollider>(b);
+			}
 			else Box(b, new Vector3(0, 0, 2), new Vector3(4, 4, 4));
 		} else if (name == "water") {
 			Add<Water>(name + "/water");

@@ -1,8 +1,10 @@
 // Stand-in for iTween, the tweening script: ScaleTo, RotateFrom and ValueTo run over "time" as a
 // script on the object (linear easing), send "onupdate" each frame and "oncomplete" at the end, and a
-// new tween of the same kind replaces the running one.
+// new tween of the same kind replaces the running one, unless its arguments are the same: then the new one
+// is dropped and the running one goes on.
 using System;
 using System.Collections;
+using System.Linq;
 using UnityEngine;
 
 public class iTween : MonoBehaviour
@@ -24,6 +26,7 @@ public class iTween : MonoBehaviour
 	public static void ScaleTo(GameObject target, Hashtable args)
 	{
 		iTween t = Launch(target, "scale", args);
+		if (t == null) return;
 		t.from = target.transform.localScale;
 		t.to = Axes(args, t.from);
 	}
@@ -31,6 +34,7 @@ public class iTween : MonoBehaviour
 	public static void RotateFrom(GameObject target, Hashtable args)
 	{
 		iTween t = Launch(target, "rotate", args);
+		if (t == null) return;
 		t.to = target.transform.eulerAngles;
 		t.from = Axes(args, t.to);
 		target.transform.eulerAngles = t.from;
@@ -39,6 +43,7 @@ public class iTween : MonoBehaviour
 	public static void ValueTo(GameObject target, Hashtable args)
 	{
 		iTween t = Launch(target, "value", args);
+		if (t == null) return;
 		t.isVector = args["from"] is Vector3;
 		if (t.isVector) {
 			t.from = (Vector3)args["from"];
@@ -57,7 +62,8 @@ public class iTween : MonoBehaviour
 	static iTween Launch(GameObject target, string kind, Hashtable args)
 	{
 		foreach (iTween running in target.GetComponents<iTween>()) {
-			if (running.kind != kind) continue;
+			if (running.kind != kind || !running.enabled) continue;
+			if (running.args.Count == args.Count && args.Keys.Cast<object>().All(k => Equals(running.args[k], args[k]))) return null;
 			running.enabled = false;
 			Destroy(running);
 		}

@@ -106,8 +106,15 @@ namespace UnityEngine
 		internal override Vector3 boxSize => size;
 	}
 
-	/// <summary>Without mesh data, its bounds are the unit box of its object.</summary>
-	public class MeshCollider : Collider { }
+	/// <summary>Its bounds are those of its object's mesh.</summary>
+	public class MeshCollider : Collider
+	{
+		Vector3[] vertices => GetComponent<MeshFilter>().mesh.vertices;
+		Vector3 min => vertices.Aggregate((a, b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)));
+		Vector3 max => vertices.Aggregate((a, b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)));
+		internal override Vector3 boxCenter => (min + max) / 2;
+		internal override Vector3 boxSize => max - min;
+	}
 
 	public class Rigidbody : Component
 	{
