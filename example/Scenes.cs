@@ -242,8 +242,9 @@ public static class Scenes
 				// A placeholder mesh: a box the size of the other buildings' colliders.
 				Add<MeshFilter>(b).mesh.vertices = Enumerable.Range(0, 8).Select(i => new Vector3((i & 1) * 4 - 2, (i & 2) * 2 - 2, i & 4)).ToArray();
 				Add<MeshCollider>(b);
+			} else {
+				Box(b, new Vector3(0, 0, 2), new Vector3(4, 4, 4));
 			}
-			else Box(b, new Vector3(0, 0, 2), new Vector3(4, 4, 4));
 		} else if (name == "water") {
 			Add<Water>(name + "/water");
 			Box(name + "/water", new Vector3(0, 0.5f, 0), Vector3.one, true);

@@ -91,8 +91,8 @@ namespace UnityEngine
 			for (int i = 0; i < 8; i++) {
 				Vector3 corner = boxCenter + Vector3.Scale(boxSize / 2, new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1));
 				Vector3 p = transform.TransformPoint(corner);
-				min = new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
-				max = new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
+				min = Vector3.Min(min, p);
+				max = Vector3.Max(max, p);
 			}
 			return (min, max);
 		}
@@ -110,8 +110,8 @@ namespace UnityEngine
 	public class MeshCollider : Collider
 	{
 		Vector3[] vertices => GetComponent<MeshFilter>().mesh.vertices;
-		Vector3 min => vertices.Aggregate((a, b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)));
-		Vector3 max => vertices.Aggregate((a, b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)));
+		Vector3 min => vertices.Aggregate(Vector3.Min);
+		Vector3 max => vertices.Aggregate(Vector3.Max);
 		internal override Vector3 boxCenter => (min + max) / 2;
 		internal override Vector3 boxSize => max - min;
 	}
