@@ -149,6 +149,7 @@ public class MySound : MonoBehaviour
 	// BGM
 	public void stopBGM()
 	{
+		this.playBGM1Wait = false;
 		this.GetComponent<AudioSource>().Stop();
 	}
 

@@ -252,16 +252,22 @@ public class Train {
 				trainsPosIdx[i] = (int)trainsPosIdxFloat[i];
 			}
 			
-			// At either end the cars are not repositioned this frame; only the direction flips, so
-			// no index goes out of range.
+			// At either end the cars are not repositioned this frame; the direction flips and the
+			// cars are pulled back by what they ran past the end, so no index goes out of range.
+			float overrun = 0f;
 			if(direction == true && trainsPosIdx[0] >= sections.Length-1){
 				direction = false;
+				overrun = trainsPosIdxFloat[0] - (sections.Length-1);
 			}else if(direction == false && trainsPosIdx[trainCount-1] <= 0){
 				direction = true;
+				overrun = Mathf.Min(trainsPosIdxFloat[trainCount-1], 0f);
 			}else{
 				for(int i=0; i<trainCount; i++){
 					setPositionAndRotation(trainsPosIdxFloat[i], trainBoxes[i]);
 				}
+			}
+			for(int i=0; i<trainCount; i++){
+				trainsPosIdxFloat[i] -= overrun;
 			}
 		}
 	}

@@ -650,6 +650,7 @@ public class UIScript : MonoBehaviour {
 		byte[] imageBytes = screenShotTexture2.EncodeToPNG();
 		File.WriteAllBytes(filePath, imageBytes);
 		Destroy (screenShotTexture);
+		Destroy (screenShotTexture2);
 		MyDebug.Log("Save ScreenShot Task End");
 		StartCoroutine("actionSaveCity4");
 	}
@@ -677,9 +678,14 @@ public class UIScript : MonoBehaviour {
 		// example, a 960x540 capture gives a width of 960*356/540 = 632 (integer division).
 		int w = tex.width * h / tex.height;
 		
+		Destroy (previewTexture);
+		previewTexture = tex;
 		uiTex.mainTexture = tex;
 		uiTex.SetDimensions(w, h);
 	}
+
+	// The preview shown last; the next save's preview destroys it.
+	Texture2D previewTexture;
 
 	TouchScreenKeyboard keyboard;
 

@@ -142,6 +142,18 @@ public class RuleTests : GameTest
 		}
 		Assert.True(turned);
 		Assert.All(Field<float[]>(loop, "trainsPosIdxFloat"), f => Assert.InRange(f, 0, loop.sections.Length));
+
+		// A slow frame near either end carries the cars more than a section past it: they turn there.
+		float[] at = Field<float[]>(shuttle, "trainsPosIdxFloat");
+		foreach (bool forward in new[] { false, true }) {
+			for (int s = 0; s < 6000 && (shuttle.direction != forward || (forward ? at[0] < shuttle.sections.Length - 3 : at[^1] > 2)); s++) Do("wait 0");
+			Engine.deltaTime = 1f;
+			Do("wait 0");
+			Engine.deltaTime = 1f / 60f;
+			Do("wait 0.5");
+			Assert.Equal(!forward, shuttle.direction);
+			Assert.All(at, f => Assert.InRange(f, 0, shuttle.sections.Length - 1));
+		}
 	}
 
 	[Fact]
