@@ -59,10 +59,6 @@ public class Define {
 	public const int dispRatingCount = 2; // 評価ポップアップで内部的な１回とする
 	public const int dispAdCount = 3;
 	public const int dispAdInterval = 65; // 広告表示のinterval秒
-	/// <summary>
-	/// LoadingScript compares against the literals 65 and 3600, so these values must be kept in
-	/// step with them.
-	/// </summary>
 	public const int howManyCallAdmobInterstitialResetSec = 3600; // 呼び出し回数をリセット秒
 	public static int howManyCallAdmobInterstitial = 0; // 広告呼び出し回数
 	// PlayerPrefs key

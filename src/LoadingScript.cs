@@ -36,7 +36,7 @@ public class LoadingScript : MonoBehaviour {
 			speed = speed2;
 		}
 		GameObject goContainer = LoadingPanel.transform.Find ("Container").gameObject;
-		float bottomAnchor = Define.dispAdInterval;
+		float bottomAnchor = 65f;
 		int uirootHeight = GameObject.Find("MyUI").GetComponent<UIRoot>().manualHeight;
 		if (MyUtility.IsTablet ()) {
 			// Bottom offset is 115 on tablets and 65 otherwise. It is scaled and converted from
@@ -52,7 +52,7 @@ public class LoadingScript : MonoBehaviour {
 		int howManyGames = PlayerPrefs.GetInt (Define.prefKeyHowManyGames, 0);
 
 		// 全画面広告表示
-		if (howManyGames > 3) {
+		if (howManyGames > Define.dispAdCount) {
 			// 広告呼び出し未実施の場合はOKにしておく
 			string lastInterstitialDate = PlayerPrefs.GetString (Define.prefKeyLastInterstitialDate, string.Empty);
 			Debug.Log ("lastInterstitialDate:" + lastInterstitialDate);
@@ -64,9 +64,9 @@ public class LoadingScript : MonoBehaviour {
 				// The stored stamp is UTC, hence the comparison with UtcNow.
 				System.DateTime.TryParseExact (lastInterstitialDate, Define.dateFormat, null, System.Globalization.DateTimeStyles.None, out dt);
 				// 前回から65s以上経過していれば広告を出す
-				if ((System.DateTime.UtcNow - dt).TotalSeconds >= 65) {
+				if ((System.DateTime.UtcNow - dt).TotalSeconds >= Define.dispAdInterval) {
 					// 1h経過で広告呼び出し回数リセット
-					if ((System.DateTime.UtcNow - dt).TotalSeconds >= 3600) {
+					if ((System.DateTime.UtcNow - dt).TotalSeconds >= Define.howManyCallAdmobInterstitialResetSec) {
 						Define.howManyCallAdmobInterstitial = 0;
 					}
 					callAd ();
