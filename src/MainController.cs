@@ -261,7 +261,7 @@ public class MainController : MonoBehaviour {
 			
 			// At most 8 trains. The oldest, at the end of the list, is removed from both lists and
 			// destroyed.
-			if (trains.Count>8){
+			if (trains.Count>Define.howManyTrains){
 				trainsAndObjects.RemoveAt(trainsAndObjects.IndexOf(trains[trains.Count-1]));
 				trains[trains.Count-1].destory();
 				trains.RemoveAt(trains.Count-1);

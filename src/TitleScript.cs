@@ -86,7 +86,7 @@ public class TitleScript : MonoBehaviour {
 			
 			// The third recorded play shows the prompt once; after that it shows again only when
 			// the interval has passed.
-			if (playCount == 2) {
+			if (playCount == Define.dispRatingCount) {
 				
 				PlayerPrefs.SetString("prefKeyLastPleaseDate", DateTime.UtcNow.ToString(Define.dateFormat));
 				PlayerPrefs.Save();
@@ -94,7 +94,7 @@ public class TitleScript : MonoBehaviour {
 				MyDebug.Log("KickPleaseDialog");
 				MyUtility.KickPleaseDialog();
 
-			} else if(playCount > 2) {
+			} else if(playCount > Define.dispRatingCount) {
 				
 				String lastPleaseDateString = PlayerPrefs.GetString("prefKeyLastPleaseDate", null);
 				DateTime lastPleaseDate;

@@ -69,7 +69,7 @@ public class Train {
 				type = Define.nextTrainType;
 				Define.nextTrainType = -1;
 			}else{
-				type = UnityEngine.Random.Range(0, 38);
+				type = UnityEngine.Random.Range(0, Define.trainTypeMax);
 			}
 			
 			// Car count is 75% of the track length in car widths, e.g. 100 points with width 10

@@ -421,7 +421,7 @@ public class UIScript : MonoBehaviour {
 		// Picks 8 distinct train types from 0–37 for the 8 selection frames. loopGuard stops the
 		// loop after 1000 draws even if fewer than 8 were found.
 		while (candidateList.Count < 8) {
-			int candidate = UnityEngine.Random.Range(0, 38);
+			int candidate = UnityEngine.Random.Range(0, Define.trainTypeMax);
 			if (!candidateList.Contains(candidate)) {
 				candidateList.Add(candidate);
 				
@@ -471,7 +471,7 @@ public class UIScript : MonoBehaviour {
 		// The object type cycles through 1, 2, 3 and back to 1. The sprite name is "obj" followed
 		// by the number.
 		objectType++;
-		if (objectType > 3) {
+		if (objectType > Define.objectTypeMax) {
 			objectType = 1;
 		}
 		PlayerPrefs.SetInt("prefKeyObjectType", objectType);
