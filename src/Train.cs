@@ -136,7 +136,7 @@ public class Train {
 			// Car i starts (trainCount-1-i) widths in, so car 0 leads and the last car sits at
 			// index 0.
 			trainsPosIdx[i] = Define.trains_width[type] * (trainCount-1 - i);
-			trainsPosIdxFloat[i] = (float)(trainsPosIdx[i]);
+			trainsPosIdxFloat[i] = trainsPosIdx[i];
 			setPositionAndRotation(trainsPosIdx[i], trainBoxes[i]);
 		}
 		

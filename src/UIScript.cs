@@ -107,7 +107,7 @@ public class UIScript : MonoBehaviour {
         {
             // The pointer sweeps from +90 degrees at speed 0 to -90 degrees at speedMax. For
             // example, half speed gives 0 degrees.
-            float speedp = (float)(main.trains[main.cameraTarget].speed) / main.trains[main.cameraTarget].speedMax;
+            float speedp = main.trains[main.cameraTarget].speed / main.trains[main.cameraTarget].speedMax;
             speedPointer.transform.localEulerAngles = new Vector3(0, 0, -180 * speedp + 90);
         }
 
@@ -623,8 +623,7 @@ public class UIScript : MonoBehaviour {
 	/// </summary>
 	public IEnumerator SaveScreenCaptureImage() {
 		MyDebug.Log("SaveScreenCaptureImage");
-		string doc = Application.temporaryCachePath;
-		string filePath = doc;
+		string filePath = Application.temporaryCachePath;
 		if(!Directory.Exists(filePath)) { 
             Directory.CreateDirectory(filePath);
         }
@@ -663,8 +662,7 @@ public class UIScript : MonoBehaviour {
 		NGUITools.SetActive (SavePanel, true);
 		
 		UITexture uiTex = SavePanel.transform.Find("Center/"+ JA_OR_EN +"/ImageFrame/Image").GetComponent<UITexture>() ;
-		string doc = Application.temporaryCachePath;
-		string filePath = doc;
+		string filePath = Application.temporaryCachePath;
 		filePath += "/tmp.png";
 		MyDebug.Log("tmpImageFilePath : " + filePath);
 		
@@ -744,10 +742,8 @@ public class UIScript : MonoBehaviour {
 		}
 		main.saveData(title, utcDateTimeStr);
 
-		string doc = Application.temporaryCachePath;
-
         // テンポラリの画像ファイルを正式フォルダに移動する。テンポラリのファイルは削除する。
-		string tmpImageFilePath = doc;
+		string tmpImageFilePath = Application.temporaryCachePath;
         tmpImageFilePath += "/tmp.png";
 
         string saveFolder = Application.persistentDataPath;
