@@ -25,7 +25,7 @@ public class MainController : MonoBehaviour {
 	private bool showHelpFirstPlay = false;
 	private float showHelpDeltaTime = 0;
 
-	private int ui;
+	private int trainIndex;
 
 	void OnEnable(){
 		// Presses not caught by an NGUI widget reach this object, which is what calls OnPress.
@@ -96,11 +96,11 @@ public class MainController : MonoBehaviour {
 		if (trains != null && trains.Count>0){
 			// Only the followed train obeys the steering input in drive mode. Every other train
 			// moves on its own.
-			for (ui=0; ui<trains.Count; ui++){
-				if (cameraTarget == ui && uiScript.mode==UIScript.UI_MODE.DRIVE){
-					trains[ui].moveTarget();
+			for (trainIndex=0; trainIndex<trains.Count; trainIndex++){
+				if (cameraTarget == trainIndex && uiScript.mode==UIScript.UI_MODE.DRIVE){
+					trains[trainIndex].moveTarget();
 				}else {
-					trains[ui].move();
+					trains[trainIndex].move();
 				}
 			}
 		}
