@@ -66,9 +66,9 @@ public class LoadButton : MonoBehaviour {
 		if (DateTime.TryParseExact(utcDateTimeStr,"yyyyMMddHHmmssfff", null, DateTimeStyles.None, out dtUTC)) {
 		}
 		// ローカル時間へ
-		DateTime dtJST = TimeZone.CurrentTimeZone.ToLocalTime (dtUTC);
+		DateTime dtLocal = TimeZone.CurrentTimeZone.ToLocalTime (dtUTC);
 		transform.Find ("Button/ButtonInner/datetime").GetComponent<UILabel> ().text = 
-			dtJST.ToString ("yyyy-MM-dd HH:mm:ss");
+			dtLocal.ToString ("yyyy-MM-dd HH:mm:ss");
 
 		if( isServerData ){
 			StartCoroutine("loadThumbnailServer", utcDateTimeStr);
